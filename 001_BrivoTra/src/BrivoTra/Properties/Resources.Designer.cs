@@ -1,0 +1,43 @@
+using System.Diagnostics;
+using System.CodeDom.Compiler;
+using System.Reflection;
+using System.Resources;
+using System.Globalization;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+
+namespace BrivoTra.Properties {
+    [CompilerGenerated()]
+    [GeneratedCode("System.Resources.Tools.StronglyTypedResourceBuilder", "15.0.0.0")]
+    [DebuggerNonUserCode()]
+    internal class Resources {
+        
+        private static ResourceManager resourceMan;
+        
+        private static CultureInfo resourceCulture;
+        
+        internal Resources() {
+        }
+        
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        internal static ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    ResourceManager temp = new ResourceManager("BrivoTra.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+
+        [EditorBrowsable(EditorBrowsableState.Advanced)]
+        internal static CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+    }
+}

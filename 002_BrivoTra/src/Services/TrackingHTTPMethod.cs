@@ -1,0 +1,22 @@
+using System.Windows;
+using System.Web;
+using BrivoTra;
+using System.Windows.Threading;
+using System.Windows.Controls;
+using System.Security.Cryptography;
+using BrivoTra.Classes;
+using BrivoTra.Classes.Factories;
+using BrivoTra.Classes.Game;
+using BrivoTra.UI;
+
+namespace BrivoTra.Services
+{
+    /// <summary>
+    /// HTTP verb used to send a tracking call.
+    /// </summary>
+    public enum TrackingHTTPMethod
+    {
+        GET, POST
+    }
+
+}
