@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 
 using Ionic.Zip;
+using BrivoTra;
 
 /// <summary>
 /// Turns a set of numbered ".ga" parts in the target directory into the client. Part "_00" holds

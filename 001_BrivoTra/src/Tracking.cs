@@ -3,6 +3,8 @@ using System.IO;
 
 using BrivoTra.Services;
 
+namespace BrivoTra;
+
 /// <summary>
 /// Debug log writer. Every call does nothing unless StateService.CreateDebugFile is set.
 /// </summary>

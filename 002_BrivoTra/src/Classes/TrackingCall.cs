@@ -7,7 +7,6 @@ using System.Web;
 using System.Windows;
 using System.Windows.Forms;
 using BrivoTra.Services;
-using BrivoTra.Classes.Game;
 
 namespace BrivoTra.Classes
 {

@@ -2,10 +2,8 @@ using BrivoTra.Controls;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using BrivoTra.Ipc;
 using BrivoTra.Classes.XMLObjects;
 using BrivoTra.Classes;
-using BrivoTra.Classes.Interprocess;
 
 
 namespace BrivoTra.Services

@@ -5,9 +5,6 @@ using System.Windows.Threading;
 using System.Windows.Controls;
 using System.Security.Cryptography;
 using BrivoTra.Classes;
-using BrivoTra.Classes.Factories;
-using BrivoTra.Classes.Game;
-using BrivoTra.UI;
 
 namespace BrivoTra.Services
 {

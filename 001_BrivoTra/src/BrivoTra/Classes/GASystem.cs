@@ -4,7 +4,7 @@ using System.Text;
 using System.IO;
 using BrivoTra.Classes.XMLObjects;
 using System.Collections.Generic;
-using BrivoTra.Classes.Zlib;
+using Ionic.Zlib;
 using System.Windows;
 
 namespace BrivoTra.Classes

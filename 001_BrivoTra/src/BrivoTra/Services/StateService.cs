@@ -10,7 +10,7 @@ namespace BrivoTra.Services
     /// <summary>
     /// Process-wide settings and run state, filled from configuration and read by all services.
     /// </summary>
-    public static class StateService
+    public static partial class StateService
     {
 
         public static String DefaultInstallParentPath { get;  internal set; }

@@ -17,7 +17,7 @@ namespace BrivoTra.Services
     /// Sends tracking events; every send is asynchronous and its result is only written to debug
     /// output.
     /// </summary>
-    public static class TrackingService
+    public static partial class TrackingService
     {
         private static List<Int32> DownloadPercentFinished = new List<Int32>();
         private static List<Int32> InstallPercentFinished = new List<Int32>();
@@ -147,28 +147,6 @@ namespace BrivoTra.Services
         internal static void DownloadStop()
         {
             TrackingService.Send(TrackingCall.Create("DownloadStop"));
-        }
-
-        /// <summary>
-        /// The call is built but Send is never called here, so nothing is transmitted.
-        /// </summary>
-        internal static void DownloadError(Exception error, XO_ContainerPart part)
-        {
-            var call = TrackingCall.Create("DownloadError");
-            call.AddCustomValue("uri", HttpUtility.UrlEncode(part.RemotePath));
-            var we = error as WebException;
-            if (we != null)
-            {
-                // GetHashCode of the enum gives its integer value.
-                call.AddCustomValue("errorcode", we.Status.GetHashCode());
-                call.AddCustomValue("httpcode", (we.Response as HttpWebResponse)?.StatusCode.ToString());
-            }
-            else
-            {
-                call.AddCustomValue("errorcode", 0);
-                call.AddCustomValue("httpcode", 0);
-            }
-            call.AddCustomValue("errormsg", error.Message);
         }
 
         internal static void ExtractStart(Int32 files, Int64 size)
