@@ -234,7 +234,9 @@ class DotNetZip_UnzipDirectory
     private void GetZipFileList()
     {
         // Index 0 is taken to be the "_00" settings part, so the data parts start at index 1.
+        // Sorted by name, since not every file system lists files in name order.
         this.sZipFilesList = Directory.GetFiles(this.sTargetDirectory, "*"+sZipfileEnding);
+        Array.Sort(this.sZipFilesList, StringComparer.Ordinal);
 
         Tracking.writeMultipleLogs(this.sZipFilesList, "found zipfiles");
     }

@@ -58,7 +58,7 @@ namespace BrivoTra.Classes
                     while (ContainerPart.RemoteContentLength == 0) // No File length
                     {
                         Thread.Sleep(5000);
-                        DownloadService.GetRemoteContentLength(ContainerPart);
+                        ContainerPart.RemoteContentLength = DownloadService.GetRemoteContentLength(ContainerPart);
                     }
 
                     // From here on any exception restarts the loop instead of reporting a fatal

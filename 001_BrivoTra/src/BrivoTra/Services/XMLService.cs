@@ -566,9 +566,8 @@ namespace BrivoTra.Services
         }
 
         /// <summary>
-        /// Expands placeholders in configured text. Custom tracking values are tried first, and the
-        /// loop stops at the first key that appears anywhere in the source text, so at most one
-        /// "{custom:key}" is substituted per call. After that, "{hwuuid}", "{hwid}", "{duid}" and
+        /// Expands placeholders in configured text. Every "{custom:key}" of the custom tracking
+        /// values is substituted first. After that, "{hwuuid}", "{hwid}", "{duid}" and
         /// "{gamename}" are always replaced. SrcText must not be null.
         /// </summary>
         public static string ReplaceCustomValues(string SrcText)
@@ -576,10 +575,9 @@ namespace BrivoTra.Services
             string returnText = SrcText;
             foreach (KeyValuePair<string, string> KeyPair in StateService.TrackingCustomValues)
             {
-                if (SrcText.Contains(KeyPair.Key) == true)
+                if (returnText.Contains("{custom:" + KeyPair.Key + "}") == true)
                 {
-                    returnText = SrcText.Replace("{custom:" + KeyPair.Key + "}", KeyPair.Value);
-                    break;
+                    returnText = returnText.Replace("{custom:" + KeyPair.Key + "}", KeyPair.Value);
                 }
                 
             }
