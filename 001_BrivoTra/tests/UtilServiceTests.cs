@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using BrivoTra.Services;
 using Xunit;
@@ -66,6 +67,23 @@ namespace BrivoTra.Tests
             Assert.Equal(4, UtilService.GetOSVersions().Length);
             Assert.False(string.IsNullOrEmpty(UtilService.GetDotNetVersion()));
             Assert.Equal(2, UtilService.GetCountryCode().Length);
+        }
+
+        [Fact]
+        public void ResumeShortcutStartsThisProgramAgainInTheChosenFolder()
+        {
+            StateService.ResumeShortcutName = "BrivoTra resume test";
+            StateService.LocalInstallPath = "/games/chosen";
+            string shortcut = Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\BrivoTra resume test.lnk";
+
+            UtilService.CreateResumeDesktopShortcut();
+
+            string[] lines = File.ReadAllLines(shortcut);
+            Assert.Contains("TargetPath=" + UtilService.AssemblyPath, lines);
+            Assert.Contains("Arguments=/resume \"/games/chosen\"", lines);
+            Assert.False(UtilService.IsResume());
+            ShortcutService.DeleteResumeDesktopShortcut();
+            Assert.False(File.Exists(shortcut));
         }
     }
 }

@@ -51,6 +51,11 @@ namespace BrivoTra
             // that path.
             if (StateService.CanResume)
             {
+                // The resume shortcut names the folder the interrupted download used.
+                if (!string.IsNullOrEmpty(StateService.LocalInstallPath))
+                {
+                    this.InstallPath.Text = StateService.LocalInstallPath;
+                }
                 // A saved resumable state skips path selection and starts the download at once,
                 // without user input.
                 this.StartDownloadProcess(false);
