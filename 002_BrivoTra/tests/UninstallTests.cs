@@ -104,5 +104,16 @@ namespace BrivoTra.Tests
                 Assert.StartsWith("?event=Uninstall&gk=key9&duid=ab12&", server.Next().Query);
             }
         }
+
+        [Fact]
+        public void ShippedConfigurationLoadsInTheUninstaller()
+        {
+            string configuration = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "001_BrivoTra", "src", "XMLOverride.xml");
+
+            Assert.True(XMLService.Init(File.ReadAllText(configuration)));
+
+            Assert.Equal("Example Game", StateService.GameName);
+            Assert.Equal("Do you want to remove Example Game with all its files and folders?", ResourceService.GetString("Uninstall"));
+        }
     }
 }
