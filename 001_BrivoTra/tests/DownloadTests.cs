@@ -70,12 +70,12 @@ namespace BrivoTra.Tests
         }
 
         [Fact]
-        public void PartWithoutKnownSizeIsSizedBeforeItsDownload()
+        public async System.Threading.Tasks.Task PartWithoutKnownSizeIsSizedBeforeItsDownload()
         {
             Part.LocalPath = folder + "/client_01.ga";
             System.Threading.Tasks.Task download = System.Threading.Tasks.Task.Run(() => new ResumableDownloader(Part).Download());
 
-            Assert.True(download.Wait(30000));
+            Assert.Same(download, await System.Threading.Tasks.Task.WhenAny(download, System.Threading.Tasks.Task.Delay(30000)));
             Assert.Equal(300000, Part.RemoteContentLength);
             Assert.Equal(server.Body, File.ReadAllBytes(Part.LocalPath));
         }
