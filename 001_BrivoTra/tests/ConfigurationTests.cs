@@ -2,7 +2,9 @@ using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using BrivoTra.Services;
 using Xunit;
 
@@ -33,6 +35,23 @@ namespace BrivoTra.Tests
                     Assert.True(buttons.Contains(key.Groups[1].Value), xaml + " needs " + key.Groups[1].Value);
                 }
             }
+        }
+
+        [Fact]
+        public void PartWithoutNumFilesFailsTheParseWhileTrackingIsOff()
+        {
+            StateService.TrackingEnabled = false;
+
+            Assert.False(XMLService.Init(File.ReadAllText(Path.Combine(Source, "XMLOverride.xml")).Replace(" numFiles=\"3\"", "")));
+        }
+
+        [Fact]
+        public void StartupWindowIsCompiledWhereAppXamlLooksForIt()
+        {
+            string startup = XDocument.Load(Path.Combine(Source, "BrivoTra", "App.xaml")).Root.Attribute("StartupUri").Value;
+            using ResourceReader reader = new ResourceReader(typeof(StateService).Assembly.GetManifestResourceStream("BrivoTra.g.resources"));
+
+            Assert.Contains(Path.ChangeExtension(startup, ".baml").ToLowerInvariant(), reader.Cast<DictionaryEntry>().Select(e => (string)e.Key));
         }
     }
 }

@@ -234,6 +234,10 @@ namespace BrivoTra.Services
 
         internal static void Exception(Exception ex, String sErrType = "", String sErrLevel = "", String sMoreInfo = "")
         {
+            if (!StateService.TrackingEnabled)
+            {
+                return;
+            }
             string ErrorMessage = ex.Message;
             string StackTrace = ex.StackTrace;
             // Needs debug symbols for line numbers; without them GetFileLineNumber returns 0.

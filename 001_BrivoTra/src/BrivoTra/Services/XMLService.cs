@@ -558,8 +558,8 @@ namespace BrivoTra.Services
             }
             catch (Exception ex)
             {
-                // Every parse failure is reported under the "parseConfig" label with "critical"
-                // level before false is returned.
+                // With tracking on, every parse failure is reported under the "parseConfig" label
+                // with "critical" level before false is returned.
                 TrackingService.Exception(ex, "parseConfig", "critical", "");
                 return false;
             }
