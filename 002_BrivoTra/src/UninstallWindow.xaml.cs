@@ -21,6 +21,8 @@ namespace BrivoTra
             InitializeComponent();
             ApperanceService.InitDownloaderApperance(this);
             ApperanceService.SetDownloaderNavigationLinks(this);
+            UninstallService.FileCountReported = UninstallProgressControl.SetUninstallCount;
+            UninstallService.FileRemoved = UninstallProgressControl.SetUninstall;
         }
 
         static public string DownloderVersion = "v1.1.1";
@@ -65,6 +67,7 @@ namespace BrivoTra
 
         private void Close(object sender, MouseButtonEventArgs e)
         {
+            this.Close();
         }
 
         private void Minimize(object sender, MouseButtonEventArgs e)
@@ -99,8 +102,12 @@ namespace BrivoTra
             }
         }
 
+        /// <summary>
+        /// Closing ends the program as Cancel does; the hidden splash would keep it running.
+        /// </summary>
         private void Window_Closed(object sender, EventArgs e)
         {
+            System.Windows.Application.Current.Shutdown();
         }
 
         private void Checkbox_Handle(object sender, RoutedEventArgs e)
@@ -114,6 +121,8 @@ namespace BrivoTra
         {
             // Both buttons are not re-enabled here, so the removal runs only once per window.
             TrackingService.Uninstall();
+            ProgressControl.StartUninstall();
+            UninstallProgressControl.StartUninstall();
             OkButton.IsEnabled = false;
             CancelButton.IsEnabled = false;
             string uninstallErrorMsg = "An unexpected error occurred while uninstalling the game. Please retry or do manual remove";
@@ -173,6 +182,7 @@ namespace BrivoTra
 
             // Appended even when a step failed, after that step's error text.
             DialogUninstall.TextContent = DialogUninstall.TextContent + "\nDone!";
+            ProgressControl.UninstallComplete();
         }
 
         private void CancelButton_MouseDown(object sender, MouseButtonEventArgs e)

@@ -1,9 +1,13 @@
 extern alias Downloader;
 
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Resources;
+using System.Xml.Linq;
 using BrivoTra.Services;
 using Xunit;
 using Installer = Downloader::BrivoTra.Services;
@@ -32,7 +36,7 @@ namespace BrivoTra.Tests
         }
 
         [Fact]
-        public void RemoveGameKeepsExcludedFoldersAndScreenshotsWhenAsked()
+        public void RemoveGameReportsItsFilesAndKeepsExcludedFoldersAndScreenshotsWhenAsked()
         {
             string root = Directory.CreateTempSubdirectory().FullName;
             string install = MakeGame(root);
@@ -41,8 +45,15 @@ namespace BrivoTra.Tests
             StateService.UninstallExcludes.Add(new PreReqs("saves", ""));
             StateService.UninstallExcludes.Add(new PreReqs("logs", install));
 
+            List<string> reports = new List<string>();
+            UninstallService.FileCountReported = count => reports.Add("count " + count);
+            UninstallService.FileRemoved = (percent, name) => reports.Add(percent + "% " + name);
+
             UninstallService.RemoveGame(true);
 
+            Assert.Equal(new[] { "count 2", "50% game.exe", "100% x.bin" }, reports);
+            UninstallService.FileCountReported = null;
+            UninstallService.FileRemoved = null;
             Assert.Equal(new[] { "logs", "saves", "screenshots" }, Array.ConvertAll(Directory.GetFileSystemEntries(install), Path.GetFileName).OrderBy(n => n));
             Assert.True(File.Exists(Path.Combine(install, "saves", "a.sav")));
 
@@ -51,6 +62,15 @@ namespace BrivoTra.Tests
 
             Assert.False(Directory.Exists(install));
             Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void StartupWindowIsCompiledWhereAppXamlLooksForIt()
+        {
+            string startup = XDocument.Load(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "App.xaml")).Root.Attribute("StartupUri").Value;
+            using ResourceReader reader = new ResourceReader(typeof(UninstallService).Assembly.GetManifestResourceStream("Uninstaller.g.resources"));
+
+            Assert.Contains(Path.ChangeExtension(startup, ".baml").ToLowerInvariant(), reader.Cast<DictionaryEntry>().Select(e => (string)e.Key));
         }
 
         [Fact]

@@ -8,7 +8,7 @@ namespace BrivoTra.Controls
         /// <summary>
         /// Registered under the name "Text"; markup sets it as Text, not TextContent.
         /// </summary>
-        public static readonly DependencyProperty TextContentProperty = DependencyProperty.Register("Text", typeof(string), typeof(DialogText), new PropertyMetadata(string.Empty));
+        public static readonly DependencyProperty TextContentProperty = DependencyProperty.Register("Text", typeof(string), typeof(DialogText), new PropertyMetadata(string.Empty, TextContentChanged));
 
         public string TextContent
         {
@@ -22,11 +22,16 @@ namespace BrivoTra.Controls
         }
 
         /// <summary>
-        /// Copied once when loaded; later changes are not shown.
+        /// Copied when loaded; TextContentChanged shows later changes.
         /// </summary>
         private void DialogText_Loaded(object sender, RoutedEventArgs e)
         {
             Text.Text = TextContent;
+        }
+
+        private static void TextContentChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
+        {
+            ((DialogText)d).Text.Text = (string)e.NewValue;
         }
     }
 }

@@ -10,10 +10,20 @@ namespace BrivoTra.Services
     public static class UninstallService
     {
         /// <summary>
+        /// RemoveGame tells these the number of files it removes, then the percent and name of
+        /// each removed file; the uninstall window points them at its progress control.
+        /// </summary>
+        internal static Action<int> FileCountReported;
+        internal static Action<int, string> FileRemoved;
+
+        /// <summary>
         /// Deletes the game's keys under both registry roots.
         /// </summary>
         internal static void DeleteRegistryEntries()
         {
+            // RemoveGame needs the install path kept in the uninstall key, so it is read (and
+            // cached) before the key goes.
+            RegistryService.GetInstallPath();
             RegistryService.Cleanup(RegistryService.SoftwareRootKey);
             RegistryService.Cleanup(RegistryService.UninstallRootKey);
         }
@@ -35,16 +45,26 @@ namespace BrivoTra.Services
             {
                 keep.Add(FullPath(Path.Combine(installPath, "screenshots")));
             }
-            if (RemoveFolderContent(installPath, keep))
+            List<string> files = new List<string>();
+            List<string> folders = new List<string>();
+            if (ListRemovals(installPath, keep, files, folders))
             {
-                Directory.Delete(installPath);
+                folders.Add(installPath);
             }
+            FileCountReported?.Invoke(files.Count);
+            for (int i = 0; i < files.Count; i++)
+            {
+                File.Delete(files[i]);
+                FileRemoved?.Invoke((i + 1) * 100 / files.Count, Path.GetFileName(files[i]));
+            }
+            folders.ForEach(Directory.Delete);
         }
 
         /// <summary>
-        /// True when the folder was emptied, false when something in it was kept.
+        /// Adds the folder's files to remove, then each subfolder to remove after its content.
+        /// True when nothing in the folder is kept.
         /// </summary>
-        private static bool RemoveFolderContent(string folder, List<string> keep)
+        private static bool ListRemovals(string folder, List<string> keep, List<string> files, List<string> folders)
         {
             bool emptied = true;
             foreach (string file in Directory.GetFiles(folder))
@@ -54,13 +74,13 @@ namespace BrivoTra.Services
                     emptied = false;
                     continue;
                 }
-                File.Delete(file);
+                files.Add(file);
             }
             foreach (string dir in Directory.GetDirectories(folder))
             {
-                if (!keep.Exists(k => string.Equals(k, FullPath(dir), StringComparison.OrdinalIgnoreCase)) && RemoveFolderContent(dir, keep))
+                if (!keep.Exists(k => string.Equals(k, FullPath(dir), StringComparison.OrdinalIgnoreCase)) && ListRemovals(dir, keep, files, folders))
                 {
-                    Directory.Delete(dir);
+                    folders.Add(dir);
                 }
                 else
                 {
