@@ -70,6 +70,37 @@ namespace BrivoTra.Tests
         }
 
         [Fact]
+        public async System.Threading.Tasks.Task StreamEndingEarlyIsReportedAsNotFatalAndResumed()
+        {
+            server.CutAfter = 100000;
+            DownloadService.CollectContentLengths(true);
+            server.Next();
+            bool? fatal = null;
+            ResumableDownloader downloader = new ResumableDownloader(Part);
+            downloader.OnError += (error, isFatal, e, part) => fatal = isFatal;
+            System.Threading.Tasks.Task download = System.Threading.Tasks.Task.Run(() => downloader.Download());
+
+            Assert.Same(download, await System.Threading.Tasks.Task.WhenAny(download, System.Threading.Tasks.Task.Delay(30000)));
+            Assert.False(fatal);
+            server.Next();
+            Assert.Equal("bytes=100000-", server.Next().Range);
+            Assert.Equal(server.Body, File.ReadAllBytes(Part.LocalPath));
+        }
+
+        [Fact]
+        public void PartialPartIsReplacedWhenTheServerIgnoresTheRange()
+        {
+            File.WriteAllBytes(folder + "\\client_01.ga", server.Body.Take(100000).ToArray());
+            server.IgnoresRange = true;
+            DownloadService.CollectContentLengths(true);
+
+            new ResumableDownloader(Part).Download();
+
+            Assert.Equal(server.Body, File.ReadAllBytes(Part.LocalPath));
+            Assert.Equal(new[] { "HEAD", "GET" }, server.Requests.Select(r => r.Method));
+        }
+
+        [Fact]
         public async System.Threading.Tasks.Task PartWithoutKnownSizeIsSizedBeforeItsDownload()
         {
             Part.LocalPath = folder + "/client_01.ga";

@@ -9,8 +9,9 @@ using Xunit;
 namespace BrivoTra.Tests
 {
     /// <summary>
-    /// HTTP server on 127.0.0.1 for the tests: serves Body (from the asked "bytes=N-" range on)
-    /// and keeps every request it gets.
+    /// HTTP server on 127.0.0.1 for the tests: serves Body (from the asked "bytes=N-" range on,
+    /// unless IgnoresRange) and keeps every request it gets. With CutAfter set, the next GET
+    /// ends, unsized, after that many bytes.
     /// </summary>
     public sealed class LocalServer : IDisposable
     {
@@ -19,6 +20,8 @@ namespace BrivoTra.Tests
         private readonly HttpListener listener = new HttpListener();
         public readonly string Url;
         public byte[] Body = new byte[0];
+        public bool IgnoresRange;
+        public int CutAfter;
         public readonly BlockingCollection<Request> Requests = new BlockingCollection<Request>();
 
         public LocalServer()
@@ -54,13 +57,23 @@ namespace BrivoTra.Tests
                 HttpListenerRequest request = context.Request;
                 string range = request.Headers["Range"];
                 Requests.Add(new Request(request.HttpMethod, range, request.Url.Query, new StreamReader(request.InputStream).ReadToEnd()));
-                int from = range == null ? 0 : int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
+                int from = range == null || IgnoresRange ? 0 : int.Parse(range.Substring("bytes=".Length).TrimEnd('-'));
                 HttpListenerResponse response = context.Response;
-                response.StatusCode = range == null ? 200 : 206;
-                response.ContentLength64 = Body.Length - from;
+                response.StatusCode = range == null || IgnoresRange ? 200 : 206;
+                int length = Body.Length - from;
+                if (CutAfter > 0 && request.HttpMethod == "GET")
+                {
+                    response.SendChunked = true;
+                    length = CutAfter;
+                    CutAfter = 0;
+                }
+                else
+                {
+                    response.ContentLength64 = length;
+                }
                 if (request.HttpMethod != "HEAD")
                 {
-                    response.OutputStream.Write(Body, from, Body.Length - from);
+                    response.OutputStream.Write(Body, from, length);
                 }
                 response.Close();
             }

@@ -85,14 +85,20 @@ namespace BrivoTra.Classes
 
                         RequestStream.Proxy = null;
 
-                        // The offset is cast to int, so this Range header form only covers files
-                        // up to int.MaxValue bytes; a larger local length would overflow.
-                        RequestStream.AddRange((int)ContainerPart.LocalContentLength); // Add range resume 
+                        RequestStream.AddRange(ContainerPart.LocalContentLength); // Add range resume 
 
                         RequestStream.Timeout = 10000;
                         RequestStream.ReadWriteTimeout = 10000;
 
                         WebResponse = RequestStream.GetResponse() as HttpWebResponse;
+                        // A server that ignores the range sends the whole file, which replaces the
+                        // partial one instead of being appended to it.
+                        if (WebResponse.StatusCode != HttpStatusCode.PartialContent)
+                        {
+                            WritingStream.Close();
+                            WritingStream = new FileStream(ContainerPart.LocalPath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
+                            ContainerPart.LocalContentLength = 0;
+                        }
                         Stream WriteStream = WebResponse.GetResponseStream();
                         var MaxBytes = WebResponse.ContentLength;
                         int BytesRead = 0;
@@ -104,8 +110,8 @@ namespace BrivoTra.Classes
                         int BytesSecond = 0;
                         long TotalBytesLeft = MaxBytes;
 
-                        // Stops on the part's sizes, not on end of stream, so a read of 0 bytes
-                        // keeps looping until the read timeout throws and the download restarts.
+                        // Stops on the part's sizes; a stream that ends before them throws, so
+                        // the download restarts from the appended length.
                         while (ContainerPart.LocalContentLength < ContainerPart.RemoteContentLength)
                         {
                             if (!Active) break;
@@ -136,6 +142,7 @@ namespace BrivoTra.Classes
                                 OnProgress?.Invoke(ContainerPart, BytesRead, UtilService.CalculatePercent(ContainerPart.LocalContentLength, ContainerPart.RemoteContentLength), Remaining, BytesPerSecond);
 
                             }
+                            else throw new EndOfStreamException();
 
                         }
 
@@ -167,8 +174,13 @@ namespace BrivoTra.Classes
                     {
                         // wont be used error handling
                     }
-                    // Reconnects right away with no delay and no retry limit.
-                    if (FirstConnected) continue; // Lets restart download
+                    // Reports the error as not fatal, unless a pause caused it, then reconnects;
+                    // the window's handler waits before it returns.
+                    if (FirstConnected)
+                    {
+                        if (Active) OnError?.Invoke(ResourceService.GetString("FailedToConnect"), false, e, ContainerPart);
+                        continue; // Lets restart download
+                    }
                     else
                     {
                         Unfinished = false;
