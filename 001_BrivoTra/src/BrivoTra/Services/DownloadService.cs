@@ -47,7 +47,7 @@ namespace BrivoTra.Services
         public static void Init(bool FromResume = false)
         {
             CollectContentLengths(true);
-            StateService.RemainingBytesToDownload = StateService.TotalBytesNeedToDownload;
+            StateService.RemainingBytesToDownload = StateService.TotalBytesNeedToDownload - StateService.DownloadedBytes;
             ActualNeededBytes = StateService.TotalBytesNeedToDownload - StateService.DownloadedBytes;
         }
 
@@ -108,11 +108,14 @@ namespace BrivoTra.Services
             // incremented on passes where the queue is empty.
             for (int i = 0; i < StateService.MaxDownloadThreads; CurrentDownloadThreads++, i ++)
             {
-                if (ToDownloadContainerParts.Count > 0)
+                lock (Completed)
                 {
-                    XO_ContainerPart part = ToDownloadContainerParts[0];
-                    ToDownloadContainerParts.Remove(part);
-                    SetupDownloader(part);
+                    if (ToDownloadContainerParts.Count > 0)
+                    {
+                        XO_ContainerPart part = ToDownloadContainerParts[0];
+                        ToDownloadContainerParts.Remove(part);
+                        SetupDownloader(part);
+                    }
                 }
                
             }
@@ -209,34 +212,39 @@ namespace BrivoTra.Services
         {
             // Completion is keyed by file name, so a second report for the same part, such as
             // after a resume, is ignored. Two parts sharing a file name would count as one.
-            if (Completed.Contains(Part.Filename)) return;
-            Completed.Add(Part.Filename);
-            CompletedParts++;
-            IsDownloading = false;
-            if (CurrentDownloadThreads != -1)
-                CurrentDownloadThreads--;
-            // Extraction starts only when every part in ClientContainerParts is accounted for,
-            // including the parts skipped in Start.
-            if (CompletedParts == ResourceService.ClientContainerParts.Count)
+            // Parts finish on their own threads, so the bookkeeping and the queue are locked.
+            lock (Completed)
             {
-                StateService.MainWindow.OnAllDownloadsComplete();
-                // cSize is never accumulated, so tracking always receives 0 as the size.
-                long cSize = 0; 
-                DotNetZip_UnzipDirectory dnzipDir = new DotNetZip_UnzipDirectory(StateService.LocalInstallPath + @"\", Part.Prefix);
-                numFiles = dnzipDir.GetFilesNumInClient();
-                AllFilesTogether = numFiles;
-                StateService.MainWindow.OnFileExtractStart(numFiles);
-                if (StateService.TrackingEnabled)
+                if (Completed.Contains(Part.Filename)) return;
+                Completed.Add(Part.Filename);
+                CompletedParts++;
+                IsDownloading = CompletedParts < ResourceService.ClientContainerParts.Count;
+                if (CurrentDownloadThreads != -1)
+                    CurrentDownloadThreads--;
+                // Extraction starts only when every part in ClientContainerParts is accounted for,
+                // including the parts skipped in Start.
+                if (CompletedParts == ResourceService.ClientContainerParts.Count)
                 {
-                    TrackingService.ExtractStart(numFiles, cSize);
+                    StateService.MainWindow.OnAllDownloadsComplete();
+                    // cSize is never accumulated, so tracking always receives 0 as the size.
+                    long cSize = 0; 
+                    DotNetZip_UnzipDirectory dnzipDir = new DotNetZip_UnzipDirectory(StateService.LocalInstallPath + @"\", Part.Prefix);
+                    numFiles = dnzipDir.GetFilesNumInClient();
+                    AllFilesTogether = numFiles;
+                    StateService.MainWindow.OnFileExtractStart(numFiles);
+                    if (StateService.TrackingEnabled)
+                    {
+                        TrackingService.ExtractStart(numFiles, cSize);
+                    }
+                    dnzipDir.OnFileExtracted += Gas_OnFileExtracted;
+                    dnzipDir.OnExtractedComplete += Gas_OnExtractedComplete;
+                    dnzipDir.StartDecompression();
                 }
-                dnzipDir.OnFileExtracted += Gas_OnFileExtracted;
-                dnzipDir.OnExtractedComplete += Gas_OnExtractedComplete;
-                dnzipDir.StartDecompression();
-            }
-            else
-            {
-                NextDownloadThread();
+                else if (CurrentDownloadThreads != -1)
+                {
+                    // Parts found finished in Start's first pass leave the queue to Start.
+                    NextDownloadThread();
+                }
             }
             try
             {
@@ -271,14 +279,14 @@ namespace BrivoTra.Services
         /// </summary>
         private static void Downloader_OnProgress(XO_ContainerPart Part, long Downloaded, int Percent, TimeSpan Timespan, double Speed)
         {
-            StateService.DownloadedBytes += Downloaded;
-            StateService.RemainingBytesToDownload -= Downloaded;
-            ActualNeededBytes -= Downloaded;
-            ActualDownloadedBytes += Downloaded;
+            Interlocked.Add(ref StateService.DownloadedBytes, Downloaded);
+            Interlocked.Add(ref StateService.RemainingBytesToDownload, -Downloaded);
+            Interlocked.Add(ref ActualNeededBytes, -Downloaded);
+            Interlocked.Add(ref ActualDownloadedBytes, Downloaded);
             ElapsedTime = DateTime.Now - DownloadStarted;
             // Remaining time is the bytes still needed divided by the average rate in this
-            // session. For example, 300 MB left at 2 MB/s gives 150 s. Before any bytes arrive,
-            // the rate is zero, so the division does not give a finite number.
+            // session. For example, 300 MB left at 2 MB/s gives 150 s. Every report carries at
+            // least one byte, so the rate is never zero.
             EstimatedTime = TimeSpan.FromSeconds(ActualNeededBytes / (ActualDownloadedBytes / ElapsedTime.TotalSeconds));
             int TotalPercent = UtilService.CalculatePercent(StateService.DownloadedBytes, StateService.TotalBytesNeedToDownload);
 
@@ -311,10 +319,10 @@ namespace BrivoTra.Services
         {
             foreach (XO_ContainerPart part in ResourceService.ClientContainerParts)
             {
-                // Resume calls Download on the calling thread, not on a new worker thread as
-                // SetupDownloader does, and it does so for every part that has a downloader,
-                // including finished ones.
-                part.Downloader?.Download();
+                // Each part that was started and is not finished continues on a worker thread
+                // of its own, as in SetupDownloader.
+                if (part.Downloader != null && !Completed.Contains(part.Filename))
+                    SetupDownloader(part);
             }
         }
         #endregion
