@@ -152,7 +152,7 @@ class DotNetZip_UnzipDirectory
                 {
 
                     dunno = sFIleName.Substring(pos + 1);
-                    sFIleName = sFIleName.Replace(dunno, "");
+                    sFIleName = sFIleName.Substring(0, pos + 1);
 
                     if (!Directory.Exists(this.sTargetDirectory + sFIleName))
                     {
@@ -164,9 +164,17 @@ class DotNetZip_UnzipDirectory
                 {
                     sFIleName = "\\";
                 }
-                // File.Move throws if the destination already exists. The catch below then ends
-                // every remaining rename.
-                File.Move(this.sTargetDirectory + sFileFrom_to[0], this.sTargetDirectory + sFileFrom_to[1]);
+                // File.Move throws if the destination already exists or the source is missing;
+                // that rename is logged and skipped, and the others still run.
+                try
+                {
+                    File.Move(this.sTargetDirectory + sFileFrom_to[0], this.sTargetDirectory + sFileFrom_to[1]);
+                }
+                catch (Exception e)
+                {
+                    Tracking.writeLog("error on apply setting : " + e.Message);
+                    continue;
+                }
 
 
                 Tracking.writeLog("renamed file : "+this.sTargetDirectory + sFileFrom_to[0]+" to " + this.sTargetDirectory + sFileFrom_to[1]);
@@ -174,8 +182,8 @@ class DotNetZip_UnzipDirectory
         }
         catch (Exception e)
         {
-            // Errors are only logged, and the first one skips all directories and renames not yet
-            // handled.
+            // Errors are only logged, and one outside a rename skips all directories and renames
+            // not yet handled.
             Tracking.writeLog("error on apply setting : "+e.Message);
             Tracking.writeLog("error on apply setting : " + e.StackTrace);
         }
@@ -234,8 +242,9 @@ class DotNetZip_UnzipDirectory
     private void GetZipFileList()
     {
         // Index 0 is taken to be the "_00" settings part, so the data parts start at index 1.
-        // Sorted by name, since not every file system lists files in name order.
-        this.sZipFilesList = Directory.GetFiles(this.sTargetDirectory, "*"+sZipfileEnding);
+        // Only this container's parts are listed, sorted by name, since not every file system
+        // lists files in name order.
+        this.sZipFilesList = Directory.GetFiles(this.sTargetDirectory, this.sInputFileName + "*" + sZipfileEnding);
         Array.Sort(this.sZipFilesList, StringComparer.Ordinal);
 
         Tracking.writeMultipleLogs(this.sZipFilesList, "found zipfiles");
@@ -246,8 +255,8 @@ class DotNetZip_UnzipDirectory
 
         if (e.EventType == ZipProgressEventType.Extracting_AfterExtractEntry)
         {
-            // Raised once per entry after it is written, with its length narrowed to int.
-            this.OnFileExtracted(e.CurrentEntry.FileName, (int)e.CurrentEntry.Info.Length);
+            // Raised once per entry after it is written, with its size narrowed to int.
+            this.OnFileExtracted(e.CurrentEntry.FileName, (int)e.CurrentEntry.UncompressedSize);
 
             Tracking.writeLog("extracted file zip file : " + e.CurrentEntry.FileName);
 
@@ -374,10 +383,12 @@ class DotNetZip_UnzipDirectory
             string dirPath = "";
 
 
-            // Rebuilds the parent folder path of the file.
+            // Rebuilds the parent folder path of the file, up to the first placeholder folder,
+            // so that folder is renamed with everything below it.
             for (int i = 0; i < SplittedPath.Length-1; i++)
             {
                 dirPath += SplittedPath[i] + Path.DirectorySeparatorChar;
+                if (SplittedPath[i].Contains(talmeniaDWLtempDirFix)) break;
             }
 
             if (dirPath.Contains(talmeniaDWLtempDirFix))

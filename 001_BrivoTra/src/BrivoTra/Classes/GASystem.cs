@@ -94,7 +94,10 @@ namespace BrivoTra.Classes
                 int NumRead2 = 0;
                 do
                 {
-                    NumRead2 += gzip.Read(buffer, NumRead2, 296 - NumRead2);
+                    int read = gzip.Read(buffer, NumRead2, 296 - NumRead2);
+                    if (read == 0)
+                        throw new Exception("File List File is EOF#2");
+                    NumRead2 += read;
                 } while (NumRead2 < 296);
 
                 FileEntry entry = (FileEntry)ByteArrayToStruct(buffer, 0, typeof(FileEntry));
@@ -172,7 +175,7 @@ namespace BrivoTra.Classes
                                     try
                                     {
                                         File.Delete(removeFiles);
-                                    } catch (Exception e) { }
+                                    } catch (Exception e) { break; }
                                 }
                             }
                         }
@@ -309,7 +312,7 @@ namespace BrivoTra.Classes
                     fstream.Flush();
                 }
             }
-            catch (IOException Exp)
+            catch (Exception Exp)
             {
                 if (!ErrorList.ContainsKey(partname))
                 {
@@ -350,7 +353,10 @@ namespace BrivoTra.Classes
             int offset = 0;
             do
             {
-                offset += stream.Read(buffer, offset, count - offset);
+                int read = stream.Read(buffer, offset, count - offset);
+                if (read == 0)
+                    throw new EndOfStreamException();
+                offset += read;
 
             } while (offset < count);
         }
@@ -407,6 +413,8 @@ namespace BrivoTra.Classes
                     chunk_size = bytesleft;
 
                 int bytesRead = from.Read(chunk, 0, chunk_size);
+                if (bytesRead == 0)
+                    throw new EndOfStreamException();
 
                 bytesleft -= bytesRead;
                 to.Write(chunk, 0, bytesRead);

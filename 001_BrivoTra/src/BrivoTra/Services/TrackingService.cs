@@ -162,7 +162,7 @@ namespace BrivoTra.Services
             TrackingService.Send(call);
         }
 
-        internal static void ExtractError(IOException e, String partname, String name)
+        internal static void ExtractError(Exception e, String partname, String name)
         {
             var call = TrackingCall.Create("ExtractError");
             call.AddCustomValue("pname", partname);
