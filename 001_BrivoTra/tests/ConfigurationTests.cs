@@ -46,6 +46,15 @@ namespace BrivoTra.Tests
         }
 
         [Fact]
+        public void SliderAndProgressGridLoadWithoutAPathSelectorElement()
+        {
+            Assert.True(XMLService.Init(File.ReadAllText(Path.Combine(Source, "XMLOverride.xml")).Replace("<PathSelectorInfo opacity=\"1\" />", "<ImageSliderInfo />")));
+
+            Assert.Equal((381, 213), (StateService.ImageSliderInfo.Width, StateService.ImageSliderInfo.Height));
+            Assert.Equal(516, StateService.ProgressGridInfo.Width);
+        }
+
+        [Fact]
         public void StartupWindowIsCompiledWhereAppXamlLooksForIt()
         {
             string startup = XDocument.Load(Path.Combine(Source, "BrivoTra", "App.xaml")).Root.Attribute("StartupUri").Value;

@@ -56,9 +56,9 @@ namespace BrivoTra
                 {
                     this.InstallPath.Text = StateService.LocalInstallPath;
                 }
-                // A saved resumable state skips path selection and starts the download at once,
+                // A saved resumable state skips path selection and resumes the download at once,
                 // without user input.
-                this.StartDownloadProcess(false);
+                this.StartDownloadProcess(true);
             }
             else if (StateService.ShowGameRequiresAdmin)
             {

@@ -86,8 +86,10 @@ namespace BrivoTra.Controls
         internal void StartExtract()
         {
             // Sets the width directly with no animation so a new extraction starts from an empty
-            // bar.
+            // bar; the held end value of an earlier animation is removed first.
+            Bar.BeginAnimation(WidthProperty, null);
             Bar.Width = 0;
+            FileCount = 0;
             ExtractText.Text = "";
             Percent = 0;
             PercentText.Text = Percent + "%";

@@ -130,7 +130,9 @@ namespace BrivoTra.Controls
         internal void DownloadComplete()
         {
             ProgressText.Text = Services.ResourceService.GetString("DownloadComplete");
-            // The full width is set directly here rather than animated.
+            // The full width is set directly here rather than animated, once the held end value
+            // of the last animation is removed.
+            Bar.BeginAnimation(WidthProperty, null);
             Bar.Width = Services.StateService.ProgressBarWidthPerPercent * 100;
         }
 

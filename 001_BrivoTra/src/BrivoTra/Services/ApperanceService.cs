@@ -130,11 +130,9 @@ namespace BrivoTra.Services
                 if (StateService.ProgressGridInfo.Margin != new Thickness(0, 0, 0, 0)) mainWindow.ExtractProgressControl.Margin = StateService.ProgressGridInfo.Margin;
                 if (StateService.ProgressGridInfo.Width != 0) mainWindow.ExtractProgressControl.Width = StateService.ProgressGridInfo.Width;
                 if (StateService.ProgressGridInfo.Height != 0) mainWindow.ExtractProgressControl.Height = StateService.ProgressGridInfo.Height;
-                // extractbar is looked up but not styled. The background and opacity after it go
-                // to extractText from ProgressControl.
                 var extractbar = (System.Windows.Controls.Grid)mainWindow.ExtractProgressControl.FindName("ExtractBar_Container");
-                extractText.Background = (Brush)bc.ConvertFromString(StateService.ProgressGridInfo.BackColor);
-                extractText.Opacity = StateService.ProgressGridInfo.BackOpacity;
+                extractbar.Background = (Brush)bc.ConvertFromString(StateService.ProgressGridInfo.BackColor);
+                extractbar.Opacity = StateService.ProgressGridInfo.BackOpacity;
                 var extract_extractText = (System.Windows.Controls.TextBlock)mainWindow.ExtractProgressControl.FindName("ExtractText");
                 extract_extractText.Foreground = (Brush)bc.ConvertFromString(StateService.ProgressGridInfo.FontColor);
                 var extract_percentText = (System.Windows.Controls.TextBlock)mainWindow.ExtractProgressControl.FindName("PercentText");
@@ -218,8 +216,8 @@ namespace BrivoTra.Services
         }
 
         /// <summary>
-        /// Sets the background and version text, then styles each section. The pause button is
-        /// styled here, but resume, pause prompt and branding are not.
+        /// Sets the background and version text, then styles each section. Branding is not
+        /// styled: its fallback is 0 by 0, which would hide the version text.
         /// </summary>
         public static void InitDownloaderApperance(MainWindow mainWindow)
         {
@@ -235,6 +233,8 @@ namespace BrivoTra.Services
             _setAbortButtonApperance(mainWindow);
             _setNextButtonApperance(mainWindow);
             _setPauseButtonApperance(mainWindow);
+            _setResumeButtonApperance(mainWindow);
+            _setPausePromtApperance(mainWindow);
             _setLinkMenuApperance(mainWindow);
         }
 

@@ -341,11 +341,11 @@ namespace BrivoTra.Services
                     // position, giving 370,120. Colours and opacity are taken from the
                     // PathSelectorInfo element rather than from this element.
                     StateService.ImageSliderInfo = new ControlInfos(UtilService.ConvertToThickness((xImageSliderInfoNode.Attributes != null && xImageSliderInfoNode.Attributes["margin"] != null) ? xImageSliderInfoNode.Attributes["margin"].Value : (defaultX - 30) + "," + (defaultY - 20) + ",0,0"),
-                            int.Parse((xImageSliderInfoNode.Attributes != null && xImageSliderInfoNode.Attributes["width"] != null && IsNumeric(xImageSliderInfoNode.Attributes["width"].Value) == true) ? xImageSliderInfoNode.Attributes["width"].Value : "213"),
-                            int.Parse((xImageSliderInfoNode.Attributes != null && xImageSliderInfoNode.Attributes["height"] != null && IsNumeric(xImageSliderInfoNode.Attributes["height"].Value) == true) ? xImageSliderInfoNode.Attributes["height"].Value : "381"),
-                            (xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["fontcolor"] != null) ? xPathSelectorInfoNode.Attributes["fontcolor"].Value : setFontColor,
-                            (xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["background"] != null) ? xPathSelectorInfoNode.Attributes["background"].Value : setBackColor,
-                            float.Parse((xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["opacity"] != null) ? xPathSelectorInfoNode.Attributes["opacity"].Value : setBackOpacity.ToString()),
+                            int.Parse((xImageSliderInfoNode.Attributes != null && xImageSliderInfoNode.Attributes["width"] != null && IsNumeric(xImageSliderInfoNode.Attributes["width"].Value) == true) ? xImageSliderInfoNode.Attributes["width"].Value : "381"),
+                            int.Parse((xImageSliderInfoNode.Attributes != null && xImageSliderInfoNode.Attributes["height"] != null && IsNumeric(xImageSliderInfoNode.Attributes["height"].Value) == true) ? xImageSliderInfoNode.Attributes["height"].Value : "213"),
+                            (xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["fontcolor"] != null) ? xPathSelectorInfoNode.Attributes["fontcolor"].Value : setFontColor,
+                            (xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["background"] != null) ? xPathSelectorInfoNode.Attributes["background"].Value : setBackColor,
+                            float.Parse((xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["opacity"] != null) ? xPathSelectorInfoNode.Attributes["opacity"].Value : setBackOpacity.ToString()),
                             true);
                 }
                 else
@@ -438,9 +438,9 @@ namespace BrivoTra.Services
                     StateService.ProgressGridInfo = new ControlInfos(UtilService.ConvertToThickness((xProgressGridInfo.Attributes != null && xProgressGridInfo.Attributes["margin"] != null) ? xProgressGridInfo.Attributes["margin"].Value : "0,0,0,0"),
                         int.Parse((xProgressGridInfo.Attributes != null && xProgressGridInfo.Attributes["width"] != null && IsNumeric(xProgressGridInfo.Attributes["width"].Value) == true) ? xProgressGridInfo.Attributes["width"].Value : "0"),
                         int.Parse((xProgressGridInfo.Attributes != null && xProgressGridInfo.Attributes["height"] != null && IsNumeric(xProgressGridInfo.Attributes["height"].Value) == true) ? xProgressGridInfo.Attributes["height"].Value : "0"),
-                        (xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["fontcolor"] != null) ? xPathSelectorInfoNode.Attributes["fontcolor"].Value : "White",
-                        (xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["background"] != null) ? xPathSelectorInfoNode.Attributes["background"].Value : "Transparent",
-                        float.Parse((xPathSelectorInfoNode.Attributes != null && xPathSelectorInfoNode.Attributes["opacity"] != null) ? xPathSelectorInfoNode.Attributes["opacity"].Value : "0"),
+                        (xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["fontcolor"] != null) ? xPathSelectorInfoNode.Attributes["fontcolor"].Value : "White",
+                        (xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["background"] != null) ? xPathSelectorInfoNode.Attributes["background"].Value : "Transparent",
+                        float.Parse((xPathSelectorInfoNode?.Attributes != null && xPathSelectorInfoNode.Attributes["opacity"] != null) ? xPathSelectorInfoNode.Attributes["opacity"].Value : "0"),
                         true);
                 }
                 else
@@ -595,8 +595,8 @@ namespace BrivoTra.Services
 
         /// <summary>
         /// Treats null and DateTime as non-numeric. Numeric primitives and bool count as numeric.
-        /// Anything else is numeric when its text parses as a double in the current culture, so
-        /// "1.5" or "1e3" pass even though int.Parse would reject them.
+        /// Anything else is numeric when its text parses as an int, so "1.5" or "1e3" fail the
+        /// check and their attribute falls back to its default.
         /// </summary>
         public static bool IsNumeric(object Expression)
         {
@@ -608,11 +608,11 @@ namespace BrivoTra.Services
             if (Expression is short || Expression is int || Expression is long || Expression is decimal || Expression is float || Expression is double || Expression is bool)
                 return true;
 
-            // Anything else is numeric when its text parses as a double in the current culture.
-            double retNum;
-            // Parsing follows the current culture, so which decimal and group separators are
-            // accepted depends on the machine's regional settings.
-            return Double.TryParse(Expression.ToString(), out retNum);
+            // Anything else is numeric when its text parses as a whole number, as the int.Parse
+            // after this check needs.
+            int retNum;
+            // Parsing follows the current culture's sign symbols.
+            return Int32.TryParse(Expression.ToString(), out retNum);
         }
 
         /// <summary>
