@@ -141,6 +141,7 @@ namespace BrivoTra
                     {
                         // A protocol error carries a response, so its status code can be read.
                         httpStatus = (int)((HttpWebResponse)webExcp.Response).StatusCode;
+                        webExcp.Response.Close();
                     }
                     TrackingService.Exception(webExcp, "cdnConnectFail", "medium", url);
                     // Only the final failed attempt is reported as critical.

@@ -55,8 +55,8 @@ namespace BrivoTra.Classes
         }
         public void AddCustomValue(string name, Double value)
         {
-            // Uses the current culture, so the decimal separator can differ between machines.
-            CustomValues.Add(name, value.ToString());
+            // Uses the invariant culture, so the decimal separator is a point on every machine.
+            CustomValues.Add(name, value.ToString(CultureInfo.InvariantCulture));
         }
 
         public static TrackingCall CreateFromLog(string log)

@@ -22,6 +22,7 @@ namespace BrivoTra.Services
             {
                 RegistryKey uninstallKey = GetRootKey(UninstallRootKey);
                 InstallPath = (string)uninstallKey.GetValue("LocalInstallPath");
+                uninstallKey.Close();
             }
 
             return InstallPath;
@@ -71,6 +72,7 @@ namespace BrivoTra.Services
             {
                 TrackingService.Exception(error, "deleteRegKey", "low", "");
             }
+            uninstallKey?.Close();
         }
 
         internal static void Cleanup()

@@ -22,9 +22,8 @@ namespace BrivoTra.Services
                 if(StateService.CreateShortcutName == "" || StateService.CreateShortcutTarget == "")
                     return;
 
-                // This File.Exists takes the bare name plus ".lnk", which resolves against the
-                // current directory, not the desktop.
-                if(System.IO.File.Exists(StateService.CreateShortcutName + ".lnk"))
+                // An existing shortcut of that name on the desktop is kept.
+                if(System.IO.File.Exists(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "\\" + StateService.CreateShortcutName + ".lnk"))
                     return;
 
                 // TrimEnd keeps a single separator whether or not the install path ends in one,
