@@ -37,15 +37,14 @@ namespace BrivoTra
         public static bool IsStartedAsUninstaller = false;
         protected override void OnStartup(StartupEventArgs e)
         {            
-            // Each flag takes the next argument as its value; a flag given last makes i + 1 run
-            // past the array and throw.
+            // Each flag takes the next argument as its value; a flag given last is ignored.
             for (int i = 0; i != e.Args.Length; ++i)
             {
-                if (e.Args[i] == "/gk")
+                if (e.Args[i] == "/gk" && i + 1 < e.Args.Length)
                 {
                     Services.StateService.GameKey = e.Args[i + 1];
                 }
-                if (e.Args[i] == "/duid")
+                if (e.Args[i] == "/duid" && i + 1 < e.Args.Length)
                 {
                     Services.StateService.RandDUID = e.Args[i + 1];
                 }

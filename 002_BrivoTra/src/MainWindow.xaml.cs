@@ -415,27 +415,27 @@ namespace BrivoTra
         {
             ProgressControl.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
             {
-                ProgressControl.SetPercent(Percent);
+                ExtractProgressControl.SetPercent(Percent);
             }));
         }
         private void RARExtractor_OnFileProcessing(int FileCount, string FileName)
         {
             ProgressControl.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
             {
-                ProgressControl.SetExtractFile(FileCount, FileName);
+                ExtractProgressControl.SetExtractFile(FileCount, FileName);
             }));
         }
         private void RARExtractor_OnGetFileCount(int FileCount)
         {
             // Unlike its neighbours this call is not marshalled, so it must arrive on the UI
             // thread.
-            ProgressControl.SetExtractFileCount(FileCount);
+            ExtractProgressControl.SetExtractFileCount(FileCount);
         }
         private void RARExtractor_OnComplete()
         {
             ProgressControl.Dispatcher.BeginInvoke(new System.Windows.Forms.MethodInvoker(() =>
             {
-                ProgressControl.ExtractComplete();
+                ExtractProgressControl.ExtractComplete();
             }));
             // The shortcut is made on the calling thread right after ExtractComplete is queued.
             // The process may end before that UI update is drawn.

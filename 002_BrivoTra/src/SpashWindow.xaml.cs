@@ -152,6 +152,7 @@ namespace BrivoTra
                 if (ex.Status == WebExceptionStatus.ProtocolError)
                 {
                     status = (int)((HttpWebResponse)ex.Response).StatusCode;
+                    ex.Response.Close();
                 }
             }
             finally

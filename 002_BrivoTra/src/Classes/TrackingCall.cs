@@ -64,9 +64,8 @@ namespace BrivoTra.Classes
 
         public void AddCustomValue(string name, double value)
         {
-            // double.ToString uses the current culture, so the decimal separator can be a comma on
-            // some systems.
-            CustomValues.Add(name, value.ToString());
+            // The invariant culture sends a point as the decimal separator on every system.
+            CustomValues.Add(name, value.ToString(System.Globalization.CultureInfo.InvariantCulture));
         }
 
         public static TrackingCall CreateFromLog(string log)

@@ -71,11 +71,12 @@ namespace BrivoTra.Controls
         }
 
         /// <summary>
-        /// Resets the bar for a new run; the file counter and total are left as they were.
+        /// Resets the bar and the file counter for a new run; the total is left as it was.
         /// </summary>
         internal void StartExtract()
         {
             Bar.Width = 0;
+            FileCount = 0;
             ExtractText.Text = "";
             Percent = 0;
             PercentText.Text = Percent + "%";

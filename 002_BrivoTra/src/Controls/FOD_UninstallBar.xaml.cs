@@ -54,6 +54,7 @@ namespace BrivoTra.Controls
         internal void StartUninstall()
         {
             Bar.Width = 0;
+            FileCount = 0;
             ExtractText.Text = "";
             Percent = 0;
             PercentText.Text = Percent + "%";

@@ -107,10 +107,8 @@ namespace BrivoTra.Services
                 if (StateService.ProgressGridInfo.Height != 0) uninstallWindow.ExtractProgressControl.Height = StateService.ProgressGridInfo.Height;
 
                 Grid extractProgressBar_Container = (Grid)uninstallWindow.ExtractProgressControl.FindName("ExtractBar_Container");
-                // Background and opacity go onto the ExtractText block here; the
-                // ExtractBar_Container found above receives neither.
-                extractText.Background = (Brush)convertFromString.ConvertFromString(StateService.ProgressGridInfo.BackColor);
-                extractText.Opacity = StateService.ProgressGridInfo.BackOpacity;
+                extractProgressBar_Container.Background = (Brush)convertFromString.ConvertFromString(StateService.ProgressGridInfo.BackColor);
+                extractProgressBar_Container.Opacity = StateService.ProgressGridInfo.BackOpacity;
 
                 TextBlock extractProgressText = (TextBlock)uninstallWindow.ExtractProgressControl.FindName("ExtractText");
                 extractProgressText.Foreground = (Brush)convertFromString.ConvertFromString(StateService.ProgressGridInfo.FontColor);

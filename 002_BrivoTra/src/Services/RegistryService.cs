@@ -30,6 +30,7 @@ namespace BrivoTra.Services
                 //Get InstallPath from registry
                 RegistryKey hUninstall = GetRootKey(UninstallRootKey);
                 InstallPath = (string)hUninstall.GetValue("LocalInstallPath");
+                hUninstall.Close();
             }
             return InstallPath;
         }
@@ -73,7 +74,7 @@ namespace BrivoTra.Services
             }
 
             catch (Exception) { }
-
+            registryKey?.Close();
         }
         internal static void Cleanup()
         {

@@ -352,8 +352,8 @@ namespace BrivoTra.Services
                     // The default margin is offset 30 left and 20 up from the dialog column, which
                     // gives "370,120,0,0" with the defaults.
                     StateService.ImageSliderInfo = new ControlInfos(UtilService.ConvertToThickness((imageSliderControl.Attributes != null && imageSliderControl.Attributes["margin"] != null) ? imageSliderControl.Attributes["margin"].Value : (GameSetupGridXoffset - 30) + "," + (GameSetupGridYoffset - 20) + ",0,0"),
-                                                                    int.Parse((imageSliderControl.Attributes != null && imageSliderControl.Attributes["width"] != null && IsNumeric(imageSliderControl.Attributes["width"].Value)) ? imageSliderControl.Attributes["width"].Value : "213"),
-                                                                    int.Parse((imageSliderControl.Attributes != null && imageSliderControl.Attributes["height"] != null && IsNumeric(imageSliderControl.Attributes["height"].Value)) ? imageSliderControl.Attributes["height"].Value : "381"),
+                                                                    int.Parse((imageSliderControl.Attributes != null && imageSliderControl.Attributes["width"] != null && IsNumeric(imageSliderControl.Attributes["width"].Value)) ? imageSliderControl.Attributes["width"].Value : "381"),
+                                                                    int.Parse((imageSliderControl.Attributes != null && imageSliderControl.Attributes["height"] != null && IsNumeric(imageSliderControl.Attributes["height"].Value)) ? imageSliderControl.Attributes["height"].Value : "213"),
                                                                     (imageSliderControl.Attributes != null && imageSliderControl.Attributes["fontcolor"] != null) ? imageSliderControl.Attributes["fontcolor"].Value : FontColor,
                                                                     (imageSliderControl.Attributes != null && imageSliderControl.Attributes["background"] != null) ? imageSliderControl.Attributes["background"].Value : BackgroundColor,
                                                                     float.Parse((imageSliderControl.Attributes != null && imageSliderControl.Attributes["opacity"] != null) ? imageSliderControl.Attributes["opacity"].Value : BackgroundOpacity.ToString()),
@@ -362,8 +362,7 @@ namespace BrivoTra.Services
                 }
                 else
                 {
-                    // The fallback branch passes 381 as the width and 213 as the height. When the
-                    // element is present, the default width is 213 and the default height is 381.
+                    // Width 381 and height 213, as when the element is present without them.
                     StateService.ImageSliderInfo = new ControlInfos(new Thickness(GameSetupGridXoffset - 30, GameSetupGridYoffset - 20, 0, 0), 381, 213, "White", "Transparent", 0, true);
                     StateService.ImageSliderInfo.BackColor = BackgroundColor;
                     StateService.ImageSliderInfo.BackOpacity = BackgroundOpacity;
@@ -615,13 +614,11 @@ namespace BrivoTra.Services
 
             try
             {
-                // Double.Parse uses the current culture and allows thousands separators and
-                // exponents. For example, "1e3" passes this check but fails the int.Parse that
-                // callers do afterwards.
+                // Int32.Parse, as callers do afterwards, so "1.5" or "1e3" fail this check.
                 if (Expression is string)
-                    Double.Parse(Expression as string);
+                    Int32.Parse(Expression as string);
                 else
-                    Double.Parse(Expression.ToString());
+                    Int32.Parse(Expression.ToString());
 
                 return true;
             }
