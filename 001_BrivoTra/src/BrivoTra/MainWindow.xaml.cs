@@ -76,9 +76,9 @@ namespace BrivoTra
 
         private void _setNeedDiscSpace()
         {
-            ulong num = UtilService.CalculateNeededSpace();
+            ulong neededSpaceInBytes = UtilService.CalculateNeededSpace();
             // Same truncation as the free-space text; a need of 2.9 GB is shown as "2 GB".
-            this.InfoText_RequiredDisc.Text = ResourceService.GetString("RequiredDiscSpace") + ": " + (num / 1024UL / 1024UL / 1024UL).ToString() + " GB";
+            this.InfoText_RequiredDisc.Text = ResourceService.GetString("RequiredDiscSpace") + ": " + (neededSpaceInBytes / 1024UL / 1024UL / 1024UL).ToString() + " GB";
         }
 
         private void _setDotNetVersion()
@@ -113,8 +113,7 @@ namespace BrivoTra
             // Free space is refreshed before validation so the figure matches the chosen folder
             // even when the path is then rejected.
             this._setFreeDiscSpace();
-            bool flag = PathSelectorServive.ValidatePath(this.InstallPath.Text);
-            if (!flag)
+            if (!PathSelectorServive.ValidatePath(this.InstallPath.Text))
             {
                 this.showError_PathSelector(ResourceService.GetString("CantInstallToThisPath"));
                 return;
@@ -208,9 +207,7 @@ namespace BrivoTra
         internal void PauseDownload()
         {
             // Once everything is downloaded there is nothing to pause, so the call is ignored.
-            bool downloadComplete = this.DownloadComplete;
-
-            if (downloadComplete)
+            if (this.DownloadComplete)
             {
                 return;
             }
@@ -265,21 +262,15 @@ namespace BrivoTra
 
         internal void OnExtractComplete()
         {
-            bool createDesktopShortcut = StateService.CreateDesktopShortcut;
-
-            if (createDesktopShortcut)
+            if (StateService.CreateDesktopShortcut)
             {
                 ShortcutService.CreateDesktopShortcut();
             }
-            bool createStartMenuShortcut = StateService.CreateStartMenuShortcut;
-
-            if (createStartMenuShortcut)
+            if (StateService.CreateStartMenuShortcut)
             {
                 ShortcutService.CreateStartMenuShortcut();
             }
-            bool installAfterExtract = StateService.ClientContainer.InstallAfterExtract;
-
-            if (installAfterExtract)
+            if (StateService.ClientContainer.InstallAfterExtract)
             {
                 UninstallService.CreateUninstallerSystemEntries(this);
             }
@@ -302,11 +293,9 @@ namespace BrivoTra
             }
             // Relative path, so this resolves against the current working directory, not the
             // install folder.
-            bool flag = File.Exists("BrivoTraActions.log");
-
-            if (flag)
+            if (File.Exists(Tracking.sLogFileName))
             {
-                File.Delete("BrivoTraActions.log");
+                File.Delete(Tracking.sLogFileName);
             }
             this.OnThirdPartyInstallsComplete();
         }
@@ -315,16 +304,12 @@ namespace BrivoTra
         {
             StateService.Finished = true;
             // Null and empty both mean no website is opened.
-            bool flag = StateService.WebsiteOnComplete != null && StateService.WebsiteOnComplete != "";
-
-            if (flag)
+            if (StateService.WebsiteOnComplete != null && StateService.WebsiteOnComplete != "")
             {
                 Process.Start(StateService.WebsiteOnComplete);
             }
             // Only launches when the user left the box ticked and a program is configured.
-            bool flag2 = StateService.RunOnComplete != "" && StateService.LaunchGameAfterInstall;
-
-            if (flag2)
+            if (StateService.RunOnComplete != "" && StateService.LaunchGameAfterInstall)
             {
                 try
                 {
@@ -361,7 +346,7 @@ namespace BrivoTra
         public void IL_Loaded(object sender, RoutedEventArgs e)
         {
             BrivoTra.Controls.FOD_ImageLink imageLink = sender as BrivoTra.Controls.FOD_ImageLink;
-            imageLink.Margin = new Thickness((double)StateService.LinksStartXOffset, 50.0, 0.0, 0.0);
+            imageLink.Margin = new Thickness(StateService.LinksStartXOffset, 50.0, 0.0, 0.0);
             imageLink.Visibility = Visibility.Visible;
             // Each loaded link moves the shared offset right by its width plus a 15-pixel gap, so
             // links line up in load order.
@@ -384,8 +369,7 @@ namespace BrivoTra
 
         private void Window_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            bool changedButton = e.ChangedButton == System.Windows.Input.MouseButton.Left;
-            if (changedButton)
+            if (e.ChangedButton == System.Windows.Input.MouseButton.Left)
             {
                 try
                 {
@@ -401,8 +385,7 @@ namespace BrivoTra
 
         private void Image_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            bool flag = this.UIDisabled;
-            if (!flag)
+            if (!this.UIDisabled)
             {
                 this.Cursor = System.Windows.Input.Cursors.Hand;
             }
@@ -410,8 +393,7 @@ namespace BrivoTra
 
         private void Image_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            bool flag = this.UIDisabled;
-            if (!flag)
+            if (!this.UIDisabled)
             {
                 this.Cursor = System.Windows.Input.Cursors.Arrow;
             }
@@ -422,11 +404,9 @@ namespace BrivoTra
         /// </summary>
         private void Close(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            bool flag = this.UIDisabled;
-            if (!flag)
+            if (!this.UIDisabled)
             {
-                bool downloading = this.Downloading;
-                if (downloading)
+                if (this.Downloading)
                 {
                     this.OpenPromptPause();
                 }
@@ -439,8 +419,7 @@ namespace BrivoTra
 
         private void Minimize(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            bool flag = this.UIDisabled;
-            if (!flag)
+            if (!this.UIDisabled)
             {
                 base.WindowState = System.Windows.WindowState.Minimized;
             }
@@ -448,18 +427,15 @@ namespace BrivoTra
 
         private void StartDownloadProcess(bool FromResume = false)
         {
-            bool flag = this.UIDisabled;
-            if (!flag)
+            if (!this.UIDisabled)
             {
                 // A second start replaces the running thread: it is aborted, cleared and the
                 // method recurses into the branch below.
-                bool flag2 = this.tDownloadThread == null;
-                if (flag2)
+                if (this.tDownloadThread == null)
                 {
                     // An invalid path stops the start silently; the path selector shows the
                     // reason.
-                    bool flag3 = !PathSelectorServive.ValidatePath(this.InstallPath.Text);
-                    if (flag3)
+                    if (!PathSelectorServive.ValidatePath(this.InstallPath.Text))
                     {
                         return;
                     }
@@ -537,8 +513,7 @@ namespace BrivoTra
         /// </summary>
         private void Exit()
         {
-            bool trackingEnabled = StateService.TrackingEnabled;
-            if (trackingEnabled)
+            if (StateService.TrackingEnabled)
             {
                 try
                 {
@@ -587,8 +562,7 @@ namespace BrivoTra
         /// </summary>
         private void CleanupAndExit()
         {
-            bool trackingEnabled = StateService.TrackingEnabled;
-            if (trackingEnabled)
+            if (StateService.TrackingEnabled)
             {
                 TrackingService.SessionEnd();
             }
@@ -609,8 +583,7 @@ namespace BrivoTra
 
         private void FOD_Button_MouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
-            bool disabled = this.PauseButton.Disabled;
-            if (!disabled)
+            if (!this.PauseButton.Disabled)
             {
                 this.OpenPromptPause();
             }
