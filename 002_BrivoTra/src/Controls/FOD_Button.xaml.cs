@@ -11,12 +11,12 @@ namespace BrivoTra.Controls
 {
     public partial class FOD_Button : UserControl
     {
-        public static readonly DependencyProperty P_ImageKey = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
+        public static readonly DependencyProperty ImageKeyProperty = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
         /// <summary>
         /// When true, hover effects and the hand cursor still run while the main window UI or this
         /// button is disabled.
         /// </summary>
-        public static readonly DependencyProperty P_IDUI = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
+        public static readonly DependencyProperty IgnoreDisabledUIProperty = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
 
         private Storyboard SB_MouseEnter;
         private Storyboard SB_MouseLeave;
@@ -25,14 +25,14 @@ namespace BrivoTra.Controls
 
         public string ImageKey
         {
-            get { return (string)GetValue(P_ImageKey); }
-            set { SetValue(P_ImageKey, value); }
+            get { return (string)GetValue(ImageKeyProperty); }
+            set { SetValue(ImageKeyProperty, value); }
         }
 
         public bool IgnoreDisabledUI
         {
-            get { return (bool)GetValue(P_IDUI); }
-            set { SetValue(P_IDUI, value); }
+            get { return (bool)GetValue(IgnoreDisabledUIProperty); }
+            set { SetValue(IgnoreDisabledUIProperty, value); }
         }
 
         public FOD_Button()

@@ -83,12 +83,12 @@ namespace BrivoTra.Controls
         }
 
         /// <summary>
-        /// FP replaces Percent directly, even if lower, unlike SetPercent, so per-file progress can
+        /// FilePercent replaces Percent directly, even if lower, unlike SetPercent, so per-file progress can
         /// move the bar back.
         /// </summary>
-        internal void SetExtractFile(int FP, string FileName)
+        internal void SetExtractFile(int FilePercent, string FileName)
         {
-            Percent = FP;
+            Percent = FilePercent;
             FileCount++;
             // The format string takes the running file number, the expected total and the file
             // name, e.g. file 3 of 10.

@@ -64,9 +64,9 @@ namespace BrivoTra.Controls
         /// The percent is set directly, so it may go down, unlike SetPercent. Each call counts one
         /// more removed file toward the "[n/total]" label.
         /// </summary>
-        internal void SetUninstall(int FP, string FileName)
+        internal void SetUninstall(int FilePercent, string FileName)
         {
-            Percent = FP;
+            Percent = FilePercent;
             FileCount++;
             ExtractText.Text = string.Format("[{0}/{1}] {2}", FileCount, UninstallCount, FileName);
             PercentText.Text = Percent + "%";

@@ -19,12 +19,12 @@ namespace BrivoTra.Controls
         /// <summary>
         /// Backs ImageKey, the key passed to ResourceService.GetButtonImage when the control loads.
         /// </summary>
-        public static readonly DependencyProperty P_ImageKey = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
+        public static readonly DependencyProperty ImageKeyProperty = DependencyProperty.Register("ImageKey", typeof(string), typeof(FOD_Button));
         /// <summary>
         /// When true, hover effects still run while the main window's UI or this button is
         /// disabled, which prompts shown over a disabled window need.
         /// </summary>
-        public static readonly DependencyProperty P_IDUI = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
+        public static readonly DependencyProperty IgnoreDisabledUIProperty = DependencyProperty.Register("IgnoreDisabledUI", typeof(bool), typeof(FOD_Button), new PropertyMetadata(false));
 
         private Storyboard SB_MouseEnter;
         private Storyboard SB_MouseLeave;
@@ -73,14 +73,14 @@ namespace BrivoTra.Controls
 
         public string ImageKey
         {
-            get { return (string)GetValue(P_ImageKey); }
-            set { SetValue(P_ImageKey, value); }
+            get { return (string)GetValue(ImageKeyProperty); }
+            set { SetValue(ImageKeyProperty, value); }
         }
 
         public bool IgnoreDisabledUI
         {
-            get { return (bool)GetValue(P_IDUI); }
-            set { SetValue(P_IDUI, value); }
+            get { return (bool)GetValue(IgnoreDisabledUIProperty); }
+            set { SetValue(IgnoreDisabledUIProperty, value); }
         }
 
         private void Self_MouseEnter(object sender, MouseEventArgs e)

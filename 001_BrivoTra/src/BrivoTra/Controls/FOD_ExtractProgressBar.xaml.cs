@@ -98,13 +98,13 @@ namespace BrivoTra.Controls
         /// <summary>
         /// Updates text on progress bar
         /// </summary>
-        /// <param name="FP"></param>
+        /// <param name="FilePercent"></param>
         /// <param name="FileName"></param>
-        internal void SetExtractFile(int FP, String FileName)
+        internal void SetExtractFile(int FilePercent, String FileName)
         {
             // Unlike SetPercent this assigns directly, so the bar may move backwards at the start
             // of each file.
-            Percent = FP;
+            Percent = FilePercent;
             // The count is raised before formatting, so the first file shows as 1 of
             // ExtractFileCount.
             ExtractText.Text = string.Format(ResourceService.GetString("ExtractingFile"), ++FileCount, ExtractFileCount, FileName);
