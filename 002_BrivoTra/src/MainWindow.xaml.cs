@@ -246,13 +246,13 @@ namespace BrivoTra
         //When each link is loaded, re-position it so it stacks nicely.
         private void IL_Loaded(object sender, RoutedEventArgs e)
         {
-            FOD_ImageLink l = sender as FOD_ImageLink;
-            l.Margin = new Thickness(StateService.LinksStartXOffset, 50, 0, 0); //Vertical is irrelevant since the height will not be high enough to reach it.
-            l.Visibility = System.Windows.Visibility.Visible;
+            FOD_ImageLink imageLink = sender as FOD_ImageLink;
+            imageLink.Margin = new Thickness(StateService.LinksStartXOffset, 50, 0, 0); //Vertical is irrelevant since the height will not be high enough to reach it.
+            imageLink.Visibility = System.Windows.Visibility.Visible;
             // LinksStartXOffset is shared static state, and each Loaded event moves it on. For
             // example, starting at 20 with links 100 and 80 wide, they land at x=20 and x=135, and
             // the offset ends at 230. The cast drops fractions, so a width of 99.6 adds 99.
-            StateService.LinksStartXOffset += (int)l.ActualWidth; //Add width to offset
+            StateService.LinksStartXOffset += (int)imageLink.ActualWidth; //Add width to offset
             StateService.LinksStartXOffset += 15; //Add padding
         }
 

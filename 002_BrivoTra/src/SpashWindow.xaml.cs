@@ -169,12 +169,10 @@ namespace BrivoTra
         public string ConvertUTF8ToWin1252(string source)
         {
             Encoding utf8 = new UTF8Encoding();
-            Encoding utf16 = Encoding.GetEncoding(1252);
-            Encoding Utf8 = new UTF8Encoding();
-            byte[] inputBytes = Utf8.GetBytes(source);
-            byte[] outputBytes = Encoding.Convert(utf8, utf16, inputBytes);
-            string outputString = utf16.GetString(outputBytes);
-            return outputString;
+            Encoding win1252 = Encoding.GetEncoding(1252);
+            byte[] inputBytes = utf8.GetBytes(source);
+            byte[] outputBytes = Encoding.Convert(utf8, win1252, inputBytes);
+            return win1252.GetString(outputBytes);
         }
     }
 }

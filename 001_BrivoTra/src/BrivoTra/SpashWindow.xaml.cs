@@ -164,9 +164,7 @@ namespace BrivoTra
             Encoding utf8 = new System.Text.UTF8Encoding();
             Encoding win1252 = System.Text.Encoding.GetEncoding(1252);
 
-            var utf8String = source;
-            Encoding utf8Test = new System.Text.UTF8Encoding();
-            byte[] utf8Bytes = utf8Test.GetBytes(utf8String);
+            byte[] utf8Bytes = utf8.GetBytes(source);
             byte[] win1252Bytes = Encoding.Convert(utf8, win1252, utf8Bytes);
             return win1252.GetString(win1252Bytes);
         }

@@ -88,7 +88,7 @@ namespace BrivoTra.Classes
             return DateTime.UtcNow.ToString("yyyyMMddHHmmss", System.Globalization.CultureInfo.InvariantCulture);
         }
 
-        private void UpadeNowTime()
+        private void UpdateNowTime()
         {
             this.Now = this.UTCNow();
         }

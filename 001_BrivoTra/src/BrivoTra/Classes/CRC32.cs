@@ -22,7 +22,7 @@ namespace BrivoTra.Classes
                 {
                     if((temp & 1) == 1)
                     {
-                        temp = (long)((temp >> 1) ^ Poly);
+                        temp = (temp >> 1) ^ Poly;
                     }else
                     {
                         temp >>= 1;

@@ -91,14 +91,14 @@ namespace BrivoTra.Classes
             {
                 byte[] buffer = new byte[360];
 
-                int NumRead2 = 0;
+                int bytesRead = 0;
                 do
                 {
-                    int read = gzip.Read(buffer, NumRead2, 296 - NumRead2);
+                    int read = gzip.Read(buffer, bytesRead, 296 - bytesRead);
                     if (read == 0)
                         throw new Exception("File List File is EOF#2");
-                    NumRead2 += read;
-                } while (NumRead2 < 296);
+                    bytesRead += read;
+                } while (bytesRead < 296);
 
                 FileEntry entry = (FileEntry)ByteArrayToStruct(buffer, 0, typeof(FileEntry));
 

@@ -76,7 +76,7 @@ namespace BrivoTra.Classes
             return DateTime.UtcNow.ToString("yyyyMMddHHmmss", CultureInfo.InvariantCulture);
         }
 
-        private void UpadeNowTime()
+        private void UpdateNowTime()
         {
             Now = UTCNow();
         }
