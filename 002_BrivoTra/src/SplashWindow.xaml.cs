@@ -11,7 +11,7 @@ using System.Windows.Forms;
 namespace BrivoTra
 {
     /// <summary>
-    /// Interaktionslogik für SpashWindow.xaml
+    /// Interaktionslogik für SplashWindow.xaml
     /// </summary>
     public partial class SpashWindow : Window
     {
