@@ -192,7 +192,7 @@ namespace BrivoTra
                 this.UIDisabled = true;
                 this.OverlayBlurBG.Radius = 9.0;
                 this.ErrorPromptGrid.Visibility = Visibility.Visible;
-            }), new object[0]);
+            }));
         }
 
         internal void OnFileExtractStart(int FileCount)
@@ -243,7 +243,7 @@ namespace BrivoTra
             base.Dispatcher.BeginInvoke(new MethodInvoker(delegate
             {
                 System.Windows.Application.Current.Shutdown();
-            }), new object[0]);
+            }));
             System.Environment.Exit(0);
         }
 
@@ -255,7 +255,7 @@ namespace BrivoTra
                 base.Dispatcher.BeginInvoke(new MethodInvoker(delegate
                 {
                     System.Windows.Application.Current.Shutdown();
-                }), new object[0]);
+                }));
                 System.Environment.Exit(0);
             }
         }
@@ -340,7 +340,7 @@ namespace BrivoTra
             this.ExtractProgressControl.Dispatcher.BeginInvoke(new MethodInvoker(delegate
             {
                 this.ExtractProgressControl.SetExtractFile(percent, file);
-            }), new object[0]);
+            }));
         }
 
         public void IL_Loaded(object sender, RoutedEventArgs e)
@@ -483,7 +483,7 @@ namespace BrivoTra
             {
                 this.ProgressControl.SetPercent(Percent);
                 this.ProgressControl.SetStats(Timespan, Speed);
-            }), new object[0]);
+            }));
         }
 
         internal void OnDownloadError(string Error, bool Fatal)
@@ -497,14 +497,14 @@ namespace BrivoTra
                 this.ProgressControl.Dispatcher.BeginInvoke(new MethodInvoker(delegate
                 {
                     this.ProgressControl.SetError(Error);
-                }), new object[0]);
+                }));
                 // Runs on the download thread, so the 3-second pause delays the download rather
                 // than the UI before the error clears.
                 Thread.Sleep(3000);
                 this.ProgressControl.Dispatcher.BeginInvoke(new MethodInvoker(delegate
                 {
                     this.ProgressControl.SetError("");
-                }), new object[0]);
+                }));
             }
         }
 
@@ -527,7 +527,7 @@ namespace BrivoTra
             this.ProgressControl.Dispatcher.BeginInvoke(new MethodInvoker(delegate
             {
                 System.Windows.Application.Current.Shutdown();
-            }), new object[0]);
+            }));
             // Environment.Exit ends the process even if the queued Shutdown has not run yet.
             System.Environment.Exit(0);
         }
@@ -544,12 +544,12 @@ namespace BrivoTra
                 this.ProgressControl.DownloadComplete();
                 this.PauseButton.Opacity = 0.4;
                 this.PauseButton.Disabled = true;
-            }), new object[0]);
+            }));
             base.Dispatcher.BeginInvoke(new MethodInvoker(delegate
             {
                 this.ProgressControl.Visibility = Visibility.Hidden;
                 this.ExtractProgressControl.Visibility = Visibility.Visible;
-            }), new object[0]);
+            }));
         }
 
         private void StartExecutableInstaller()
@@ -569,7 +569,7 @@ namespace BrivoTra
             this.ProgressControl.Dispatcher.BeginInvoke(new MethodInvoker(delegate
             {
                 System.Windows.Application.Current.Shutdown();
-            }), new object[0]);
+            }));
             this.Exit();
         }
 
