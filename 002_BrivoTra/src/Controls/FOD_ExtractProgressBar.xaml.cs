@@ -65,7 +65,7 @@ namespace BrivoTra.Controls
             BeginStoryboard(EaseSB);
         }
 
-        private void sb_BarAni_Comeplete(object sender, EventArgs e)
+        private void sb_BarAni_Complete(object sender, EventArgs e)
         {
             /* no-op */
         }

@@ -75,7 +75,7 @@ namespace BrivoTra.Controls
             this.BeginStoryboard(EaseSB);
         }
 
-        private void sb_BarAni_Comeplete(object sender, EventArgs e)
+        private void sb_BarAni_Complete(object sender, EventArgs e)
         {
             
         }

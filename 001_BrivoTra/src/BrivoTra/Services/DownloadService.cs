@@ -28,7 +28,7 @@ namespace BrivoTra.Services
         private static long ActualDownloadedBytes = 0;
         private static TimeSpan ElapsedTime;
         private static TimeSpan EstimatedTime;
-        private static long AExtratedSize = 0;
+        private static long AExtractedSize = 0;
         private static List<GASystem> GAInstances = new List<GASystem>(32);
         private static int AllFilesTogether = 0;
         private static List<XO_ContainerPart> OrderedContainerParts = new List<XO_ContainerPart>();
@@ -135,7 +135,7 @@ namespace BrivoTra.Services
         {
             if (StateService.TrackingEnabled)
             {
-                TrackingService.ExtractStop(AFilesExtracted, AExtratedSize, true);
+                TrackingService.ExtractStop(AFilesExtracted, AExtractedSize, true);
             }
         }
 
@@ -168,7 +168,7 @@ namespace BrivoTra.Services
         private static void Gas_OnFileExtracted(string file, int filesize)
         {
             AFilesExtracted++;
-            AExtratedSize += filesize;
+            AExtractedSize += filesize;
             // The percentage is taken against the file count read when extraction started.
             AExtractPercent = UtilService.CalculatePercent(AFilesExtracted, AllFilesTogether);
             StateService.MainWindow.OnFileExtracted(file, AExtractPercent);

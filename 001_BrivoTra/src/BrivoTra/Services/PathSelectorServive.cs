@@ -49,10 +49,10 @@ namespace BrivoTra.Services
 					// Content lengths are collected before the needed space is calculated from
 					// them.
 					DownloadService.CollectContentLengths(false);
-                    UInt64 nedspace = UtilService.CalculateNeededSpace();
+                    UInt64 neededSpace = UtilService.CalculateNeededSpace();
 
 					UInt64 fspace = UtilService.GetFreeSpaceOfPathInBytes(sPath);
-					if(nedspace > fspace) {
+					if(neededSpace > fspace) {
 						return false;
 					}
 					return true;
