@@ -25,7 +25,7 @@ namespace BrivoTra
             UninstallService.FileRemoved = UninstallProgressControl.SetUninstall;
         }
 
-        static public string DownloderVersion = "v1.1.1";
+        static public string DownloaderVersion = "v1.1.1";
         private void Init(object sender, RoutedEventArgs e)
         {
             BackgroundImage.Source = ResourceService.MW_BackgroundImage;

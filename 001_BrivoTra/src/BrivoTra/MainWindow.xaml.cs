@@ -16,7 +16,7 @@ namespace BrivoTra
 {
     public partial class MainWindow : Window
     {
-        public static string DownloderVersion = "v1.1.2";
+        public static string DownloaderVersion = "v1.1.2";
 
         internal bool UIDisabled = false;
 

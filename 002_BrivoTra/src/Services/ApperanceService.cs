@@ -34,7 +34,7 @@ namespace BrivoTra.Services
         /// Unlike the progress and button sections, zero margin, width and height are applied here
         /// as given, so a zero Width collapses the checkbox.
         /// </summary>
-        private static void _setGameSetupApperace(UninstallWindow uninstallWindow)
+        private static void _setGameSetupApperance(UninstallWindow uninstallWindow)
         {
             if (StateService.GameSetupGridInfo != null)
             {
@@ -184,14 +184,14 @@ namespace BrivoTra.Services
         public static void InitDownloaderApperance(UninstallWindow uninstallWindow)
         {
             uninstallWindow.BackgroundImage.Source = ResourceService.MW_BackgroundImage;
-            uninstallWindow.InfoText_DownloaderVersion.Text = UninstallWindow.DownloderVersion;
+            uninstallWindow.InfoText_DownloaderVersion.Text = UninstallWindow.DownloaderVersion;
 
             _setDialogUninstallApperance(uninstallWindow);
             _setProgressBarApperance(uninstallWindow);
             _setAbortButtonApperance(uninstallWindow);
             _setNextButtonApperance(uninstallWindow);
             _setLinkMenuApperance(uninstallWindow);
-            _setGameSetupApperace(uninstallWindow);
+            _setGameSetupApperance(uninstallWindow);
 
         }
 

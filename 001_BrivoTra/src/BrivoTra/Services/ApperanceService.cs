@@ -66,7 +66,7 @@ namespace BrivoTra.Services
             mainWindow.ImageSlider_Container.Visibility = System.Windows.Visibility.Collapsed;
         }
 
-        private static void _setGameSetupApperace(MainWindow mainWindow)
+        private static void _setGameSetupApperance(MainWindow mainWindow)
         {
             if(StateService.GameSetupGridInfo != null)
             {
@@ -192,7 +192,7 @@ namespace BrivoTra.Services
                 if (StateService.ResumeButtonInfo.Height != 0) mainWindow.ResumeButton.Height = StateService.ResumeButtonInfo.Height;
             }
         }
-        private static void _setPausePromtApperance(MainWindow mainWindow)
+        private static void _setPausePromptApperance(MainWindow mainWindow)
         {
             if (StateService.PausePromptGridInfo != null)
             {
@@ -223,18 +223,18 @@ namespace BrivoTra.Services
         {
             
             mainWindow.BackgroundImage.Source = ResourceService.MW_BackgroundImage;
-            mainWindow.InfoText_DownloaderVersion.Text = MainWindow.DownloderVersion;
+            mainWindow.InfoText_DownloaderVersion.Text = MainWindow.DownloaderVersion;
 
             _setPathSelectorApperance(mainWindow);
             _setSystemInformationApperance(mainWindow);
-            _setGameSetupApperace(mainWindow);
+            _setGameSetupApperance(mainWindow);
             _setImageSliderApperance(mainWindow);
             _setProgressBarApperance(mainWindow);
             _setAbortButtonApperance(mainWindow);
             _setNextButtonApperance(mainWindow);
             _setPauseButtonApperance(mainWindow);
             _setResumeButtonApperance(mainWindow);
-            _setPausePromtApperance(mainWindow);
+            _setPausePromptApperance(mainWindow);
             _setLinkMenuApperance(mainWindow);
         }
 
