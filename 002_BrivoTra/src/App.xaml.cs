@@ -29,8 +29,7 @@ namespace BrivoTra
             {
                 reader.BaseStream.Seek(-42, SeekOrigin.End);
                 var buf = reader.ReadBytes(42);
-                string str = Encoding.UTF8.GetString(buf);
-                return str;
+                return Encoding.UTF8.GetString(buf);
             }
         }
 

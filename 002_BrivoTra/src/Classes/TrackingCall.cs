@@ -70,8 +70,7 @@ namespace BrivoTra.Classes
 
         public static TrackingCall CreateFromLog(string log)
         {
-            TrackingCall t = new TrackingCall();
-            return t;
+            return new TrackingCall();
         }
 
         private void UpdateHash()

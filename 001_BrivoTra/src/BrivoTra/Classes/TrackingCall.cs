@@ -61,8 +61,7 @@ namespace BrivoTra.Classes
 
         public static TrackingCall CreateFromLog(string log)
         {
-            TrackingCall tc = new TrackingCall();
-            return tc;
+            return new TrackingCall();
         }
 
         private void UpdateHash()
